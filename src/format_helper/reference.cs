@@ -4,12 +4,10 @@ using System.Text;
 using System.IO;
 using System.Linq;
 using Nemerle;
-using Nemerle.Utility;
 using Nemerle.Collections;
 
 using System.Diagnostics;
 
-using ExtensionsLibrary1;
 
 
 namespace FormatHelper  {

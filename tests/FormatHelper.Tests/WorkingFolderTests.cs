@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using Nemerle.Collections;
+using Xunit;
+
+namespace FormatHelper.Tests
+{
+  // The program reads and writes C:\... paths, relative to the working directory on Linux; only this class changes it.
+  public class WorkingFolderTests : IDisposable
+  {
+    private readonly string previous = Directory.GetCurrentDirectory();
+    private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+    public WorkingFolderTests()
+    {
+      Directory.CreateDirectory(Path.Combine(folder, @"C:\opus", "sub"));
+      Directory.CreateDirectory(Path.Combine(folder, @"C:\opus-out"));
+      Directory.SetCurrentDirectory(folder);
+    }
+
+    public void Dispose()
+    {
+      Directory.SetCurrentDirectory(previous);
+      Directory.Delete(folder, true);
+    }
+
+    private static Nemerle.Core.list<OPUSDataFile> Files(params byte[][] files)
+    {
+      return NList.ToList(files.Select((bytes, i) => OpusBytes.Read("f" + i, bytes)).ToList());
+    }
+
+    [Fact]
+    public void GenerateFormatInfoWritesTheFiveReports()
+    {
+      Driver._GenerateFormatInfo(Files(OpusBytes.Spectrum("DD", 0.1f, 0.2f), OpusBytes.Spectrum("SN", 0.5f)));
+
+      Assert.Contains("4111====", File.ReadAllText(@"C:\vals.txt"));
+      Assert.Contains("0.2\n", File.ReadAllText(@"C:\vals.txt"));
+      Assert.Contains("Filename:f1\nBlocks: \n", File.ReadAllText(@"C:\blocks.txt"));
+      Assert.Contains("4111 0.5\n", File.ReadAllText(@"C:\floats.txt"));
+      Assert.Contains("32:\nLWN\0 \n", File.ReadAllText(@"C:\raw_id.txt"));
+      Assert.Contains("6:\nLWN\0 \n", File.ReadAllText(@"C:\size.txt"));
+    }
+
+    [Fact]
+    public void ValueCensusCountsEachDistinctValueOnce()
+    {
+      var files = Files(OpusBytes.Spectrum("DD", 0.1f), OpusBytes.Spectrum("SN", 0.1f), OpusBytes.Spectrum("DD", 0.2f));
+      Driver._HashInfo(files);
+      var report = File.ReadAllText(@"C:\hashinfo.txt");
+      Assert.StartsWith("ValueTracker report:\nAQM:\n", report);
+      Assert.Single(report.Split("DD").Skip(1));
+      Assert.Single(report.Split("SN").Skip(1));
+
+      var vt = new ValueTracker<string, byte>();
+      files.Head.TrackHeaders(vt);
+      OpusBytes.Read("g", OpusBytes.File(OpusBytes.Instrument, OpusBytes.Acquisition("DD"))).TrackHeaders(vt);
+      Assert.Equal(64, vt.blocks.Count);
+      Assert.True(vt.blocks["header20"].SetEquals(new byte[] { 4, 2 }));
+
+      Assert.Equal("01ab10", ValueTracker<object, object>.HexBytes(new byte[] { 1, 0xAB, 0x10 }));
+    }
+  }
+}
