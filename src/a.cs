@@ -111,7 +111,7 @@ namespace FormatHelper
         OPUSDataFile.Block block1;
         OPUSDataFile.Block datat;
 
-        if (of.DictBlocks.TryGetValue(0x1007u, out block0))
+        if (of.DictBlocks.TryGetValue(0x100Fu, out block0))
         {
           if (of.DictBlocks.TryGetValue(0x20u, out datat) && of.DictBlocks.TryGetValue(0x30u, out block1))
           {

@@ -25,9 +25,37 @@ namespace FormatHelper.Tests
       Directory.Delete(folder, true);
     }
 
+    private static void Put(string name, byte[] bytes)
+    {
+      File.WriteAllBytes(Path.Combine(@"C:\opus", name), bytes);
+    }
+
     private static Nemerle.Core.list<OPUSDataFile> Files(params byte[][] files)
     {
       return NList.ToList(files.Select((bytes, i) => OpusBytes.Read("f" + i, bytes)).ToList());
+    }
+
+    [Fact]
+    public void MainConvertsEachAbSpectrumAndSkipsTheRest()
+    {
+      Put("a.0", OpusBytes.Spectrum("DD", 0.1f, 0.2f, 0.3f));
+      Put(Path.Combine("sub", "b.0"), OpusBytes.Spectrum("DD", 1.5f, 2.5f));
+      Put("c.0", OpusBytes.File(OpusBytes.Instrument, OpusBytes.Acquisition("DD")));
+
+      Driver.Main();
+
+      Assert.Equal(new[] { "4000 0.1", "3500 0.2", "3000 0.3" }, File.ReadAllLines(Path.Combine(@"C:\opus-out", "a.0.ab")));
+      Assert.Equal(new[] { "4000 1.5", "3000 2.5" }, File.ReadAllLines(Path.Combine(@"C:\opus-out", "b.0.ab")));
+      Assert.Equal(2, Directory.GetFiles(@"C:\opus-out").Length);
+    }
+
+    [Fact]
+    public void MainStopsOnABlockDirectoryPastTheEndOfAFile()
+    {
+      Put("a.0", OpusBytes.Spectrum("DD", 0.1f).Take(40).ToArray());
+
+      var e = Assert.Throws<Exception>(() => Driver.Main());
+      Assert.StartsWith("Block directory extends past end of file", e.Message);
     }
 
     [Fact]
