@@ -56,7 +56,7 @@ namespace FormatHelper.Tests
       var lwn = OpusBytes.Param("LWN", 4, BitConverter.GetBytes(1.0));
       Fails("The hash name was not in the valid set of names", OpusBytes.File((0x20, OpusBytes.Params(OpusBytes.Param("XYZ", 3, new byte[0])))));
 
-      var noEnd = OpusBytes.File((0x20, lwn.Concat(lwn).Concat(OpusBytes.Params()).ToArray()));
+      var noEnd = OpusBytes.File((0x20, OpusBytes.Params(lwn, lwn)));
       noEnd[28] = 1; // the block's size: one word
       Fails("Read past data block end", noEnd);
 
