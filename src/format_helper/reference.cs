@@ -7,6 +7,7 @@ using Nemerle;
 using Nemerle.Collections;
 
 using System.Diagnostics;
+using System.Globalization;
 
 
 
@@ -116,7 +117,7 @@ namespace FormatHelper  {
 			//Process data
 			foreach(var val in val_col)
 			{
-				tw.Write(x_dec.ToString() + " " + val.ToString() + "\n");
+				tw.Write(x_dec.ToString(CultureInfo.InvariantCulture) + " " + val.ToString(CultureInfo.InvariantCulture) + "\n");
 				x_dec += x_datadec;
 			}
 		}
@@ -432,10 +433,10 @@ namespace FormatHelper  {
 										
 										double lwn = BitConverter.ToDouble(h2["LWN"], 4);
 										
-										tw.Write("filename <- \"" + Path.GetFileName(filename) + "\"" + Environment.NewLine);
+										tw.Write("filename <- \"" + Path.GetFileName(filename).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" + Environment.NewLine);
 										tw.Write("aqm <- \"" + Convert.ToString(aqm) + "\"" + Environment.NewLine);
-										tw.Write("res <- " + Convert.ToString(res) + Environment.NewLine);
-										tw.Write("lwn <- " + Convert.ToString(lwn) + Environment.NewLine);
+										tw.Write("res <- " + Convert.ToString(res, CultureInfo.InvariantCulture) + Environment.NewLine);
+										tw.Write("lwn <- " + Convert.ToString(lwn, CultureInfo.InvariantCulture) + Environment.NewLine);
 										tw.Write("ig.process.from.nemerle()\n");
 										break;
 									}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -37,7 +38,7 @@ namespace FormatHelper.Tests
       return head.Concat(data).ToArray();
     }
 
-    public static readonly (uint, byte[]) Instrument = (0x20, Params(Param("LWN", 4, BitConverter.GetBytes(15798.0))));
+    public static readonly (uint, byte[]) Instrument = (0x20, Params(Param("LWN", 4, BitConverter.GetBytes(15798.5))));
 
     public static (uint, byte[]) Acquisition(string aqm)
     {
@@ -54,6 +55,14 @@ namespace FormatHelper.Tests
     public static byte[] Spectrum(string aqm, params float[] values)
     {
       return File((0x100F, values.SelectMany(BitConverter.GetBytes).ToArray()), Instrument, Acquisition(aqm), (0x101F, AbParams(values.Length)));
+    }
+
+    // a culture whose decimal separator is a comma
+    public static CultureInfo CommaCulture()
+    {
+      var c = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+      c.NumberFormat.NumberDecimalSeparator = ",";
+      return c;
     }
 
     public static OPUSDataFile Read(string name, byte[] bytes)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Nemerle.Collections;
@@ -16,7 +17,13 @@ namespace FormatHelper.Tests
       OpusBytes.Read(Path.Combine("dir", "a.0"), OpusBytes.Spectrum("DD", 0.1f)).GenerateCode1(tw);
 
       var nl = Environment.NewLine;
-      Assert.Equal("filename <- \"a.0\"" + nl + "aqm <- \"DD\"" + nl + "res <- 4" + nl + "lwn <- 15798" + nl + "ig.process.from.nemerle()\n", tw.ToString());
+      Assert.Equal("filename <- \"a.0\"" + nl + "aqm <- \"DD\"" + nl + "res <- 4" + nl + "lwn <- 15798.5" + nl + "ig.process.from.nemerle()\n", tw.ToString());
+
+      // a quote in the name stays inside the string, and numbers keep their point under a comma culture
+      CultureInfo.CurrentCulture = OpusBytes.CommaCulture();
+      tw = new StringWriter();
+      OpusBytes.Read("my \"best\" run.0", OpusBytes.Spectrum("DD", 0.1f)).GenerateCode1(tw);
+      Assert.StartsWith("filename <- \"my \\\"best\\\" run.0\"" + nl + "aqm <- \"DD\"" + nl + "res <- 4" + nl + "lwn <- 15798.5" + nl, tw.ToString());
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Nemerle.Collections;
@@ -42,6 +43,8 @@ namespace FormatHelper.Tests
       Put(Path.Combine("sub", "b.0"), OpusBytes.Spectrum("DD", 1.5f, 2.5f));
       Put("c.0", OpusBytes.File(OpusBytes.Instrument, OpusBytes.Acquisition("DD")));
 
+      // the text keeps its decimal point under a comma culture
+      CultureInfo.CurrentCulture = OpusBytes.CommaCulture();
       Driver.Main();
 
       Assert.Equal(new[] { "4000 0.1", "3500 0.2", "3000 0.3" }, File.ReadAllLines(Path.Combine(@"C:\opus-out", "a.0.ab")));
