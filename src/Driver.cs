@@ -88,10 +88,10 @@ namespace FormatHelper
 
       foreach (var of in opusfile)
       {
-        OPUSDataFile.Block dummy;
-        if (of.DictBlocks.TryGetValue(0x30u, out dummy))
+        OPUSDataFile.Block acquisition;
+        if (of.DictBlocks.TryGetValue(0x30u, out acquisition))
         {
-          of.TrackHash("AQM", vt, dummy);
+          of.TrackHash("AQM", vt, acquisition);
         }
       }
 
@@ -106,18 +106,18 @@ namespace FormatHelper
     {
       foreach (var of in opusfile)
       {
-        var directo = @"C:\opus-out";
-        OPUSDataFile.Block block0;
-        OPUSDataFile.Block block1;
-        OPUSDataFile.Block datat;
+        var outDirectory = @"C:\opus-out";
+        OPUSDataFile.Block absorbance;
+        OPUSDataFile.Block acquisition;
+        OPUSDataFile.Block instrument;
 
-        if (of.DictBlocks.TryGetValue(0x100Fu, out block0))
+        if (of.DictBlocks.TryGetValue(0x100Fu, out absorbance))
         {
-          if (of.DictBlocks.TryGetValue(0x20u, out datat) && of.DictBlocks.TryGetValue(0x30u, out block1))
+          if (of.DictBlocks.TryGetValue(0x20u, out instrument) && of.DictBlocks.TryGetValue(0x30u, out acquisition))
           {
-            using (var sw = new StreamWriter(Path.Combine(directo, Path.GetFileName(of.Filename)) + ".ab"))
+            using (var sw = new StreamWriter(Path.Combine(outDirectory, Path.GetFileName(of.Filename)) + ".ab"))
             {
-              of.WriteBlock(sw, block0);
+              of.WriteBlock(sw, absorbance);
               sw.Flush();
               sw.Close();
             }
