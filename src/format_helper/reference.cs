@@ -403,27 +403,21 @@ namespace FormatHelper  {
 		
 		public void GenerateCode1(TextWriter tw)
 		{	
-				
-			{
-			Block b1;
-			Block b;
+			Block instrument;
+			Block acquisition;
 			
-			if(!DictBlocks.TryGetValue(0x20, out b1))
-				{}
-			else
+			if(DictBlocks.TryGetValue(0x20, out instrument))
 				{
 				
-					if(!DictBlocks.TryGetValue(0x30, out b))
-					{}
-					else
+					if(DictBlocks.TryGetValue(0x30, out acquisition))
 					{
 						
-						switch(b.data)
+						switch(acquisition.data)
 						{
 							case BlockData.Hash hash1:
 							{
 								Dictionary<string, byte[]> h1 = hash1.h;
-								switch(b1.data)
+								switch(instrument.data)
 								{
 									case BlockData.Hash hash2:
 									{	
@@ -434,7 +428,7 @@ namespace FormatHelper  {
 										double lwn = BitConverter.ToDouble(h2["LWN"], 4);
 										
 										tw.Write("filename <- \"" + Path.GetFileName(filename).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" + Environment.NewLine);
-										tw.Write("aqm <- \"" + Convert.ToString(aqm) + "\"" + Environment.NewLine);
+										tw.Write("aqm <- \"" + aqm + "\"" + Environment.NewLine);
 										tw.Write("res <- " + Convert.ToString(res, CultureInfo.InvariantCulture) + Environment.NewLine);
 										tw.Write("lwn <- " + Convert.ToString(lwn, CultureInfo.InvariantCulture) + Environment.NewLine);
 										tw.Write("ig.process.from.nemerle()\n");
@@ -455,7 +449,6 @@ namespace FormatHelper  {
 					}
 					
 				}
-			}
 			
 		}
 		
