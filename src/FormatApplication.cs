@@ -142,11 +142,10 @@ namespace FormatHelper
         protected void CreateBlock (T0 name)
         {
             HashSet<T1> b;
-            option<IEqualityComparer<T1>> comparer = ElementComparer;
 
-            if (comparer is option<IEqualityComparer<T1>>.Some)
-                b = new HashSet<T1> (((option<IEqualityComparer<T1>>.Some) comparer).val);
-            else if (ReferenceEquals (comparer, option<IEqualityComparer<T1>>.None._N_constant_object))
+            if (ElementComparer is option<IEqualityComparer<T1>>.Some)
+                b = new HashSet<T1> (((option<IEqualityComparer<T1>>.Some) ElementComparer).val);
+            else if (ReferenceEquals (ElementComparer, option<IEqualityComparer<T1>>.None._N_constant_object))
                 b = new HashSet<T1> ();
             else
                 throw new MatchFailureException ();

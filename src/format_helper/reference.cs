@@ -478,7 +478,7 @@ tw.Write(b.raw_id.ToString() + " " +BitConverter.ToSingle(opus_data, (int)b.offs
 		
 			for(int i = 0; i < 64; i++)
 			{
-				vt.AddObservation("header" + i, (byte) opus_data[i]);
+				vt.AddObservation("header" + i, opus_data[i]);
 			}
 		}
 		
